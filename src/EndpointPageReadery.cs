@@ -72,7 +72,7 @@ namespace PriraTor.Connectors.Xero.Library
           results.AddRange(page_results);
           if (page_results.Count() % PAGE_SIZE == 0)
           {
-            get_more_pages = results.Count < max_results;
+            get_more_pages = max_results <= 0 || results.Count < max_results;
           }
         }
       }

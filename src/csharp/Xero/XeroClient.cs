@@ -75,7 +75,7 @@ namespace PriraTor.Connectors.Xero.Library
         /// Get a list of all contacts from xero
         /// </summary>
         /// <returns>List of Contact objects</returns>
-        public List<Contact> GetContacts(string linq_where_clause, int max_results, bool use_cache)
+        public List<Contact> GetContacts(string linq_where_clause = "", int max_results = 0, bool use_cache = false)
         {
             return QueryItemsWithCaching("Contacts", GetContacts, linq_where_clause, max_results, use_cache);
         }
@@ -106,7 +106,7 @@ namespace PriraTor.Connectors.Xero.Library
         /// Get a list of all accounts from xero
         /// </summary>
         /// <returns>List of Account objects</returns>
-        public List<Account> GetAccounts(string linq_where_clause, int max_results, bool use_cache)
+        public List<Account> GetAccounts(string linq_where_clause = "", int max_results = 0, bool use_cache = false)
         {
             return QueryItemsWithCaching("Accounts", GetAccounts, linq_where_clause, max_results, use_cache);
         }
@@ -137,7 +137,7 @@ namespace PriraTor.Connectors.Xero.Library
         /// Get a list of all items from xero
         /// </summary>
         /// <returns>List of Item objects</returns>
-        public List<Item> GetItems(string linq_where_clause, int max_results, bool use_cache)
+        public List<Item> GetItems(string linq_where_clause = "", int max_results = 0, bool use_cache = false)
         {
             return QueryItemsWithCaching("Items", GetItems, linq_where_clause, max_results, use_cache);
         }
@@ -168,7 +168,7 @@ namespace PriraTor.Connectors.Xero.Library
         /// Get a list of all currencies from xero
         /// </summary>
         /// <returns>List of Currency objects</returns>
-        public List<Currency> GetCurrencies(string linq_where_clause, int max_results, bool use_cache)
+        public List<Currency> GetCurrencies(string linq_where_clause = "", int max_results = 0, bool use_cache = false)
         {
             return QueryItemsWithCaching("Currencies", GetCurrencies, linq_where_clause, max_results, use_cache);
         }
@@ -199,7 +199,7 @@ namespace PriraTor.Connectors.Xero.Library
         /// Get a list of all tax rates from xero
         /// </summary>
         /// <returns>List of TaxRate objects</returns>
-        public List<TaxRate> GetTaxRates(string linq_where_clause, int max_results, bool use_cache)
+        public List<TaxRate> GetTaxRates(string linq_where_clause = "", int max_results = 0, bool use_cache = false)
         {
             return QueryItemsWithCaching("TaxRates", GetTaxRates, linq_where_clause, max_results, use_cache);
         }

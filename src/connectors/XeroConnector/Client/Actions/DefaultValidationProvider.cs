@@ -1,6 +1,7 @@
 using PriraTor.Connectors.Sdk.Client;
 using PriraTor.Connectors.Sdk.Client.Actions;
 using PriraTor.Connectors.Sdk.Common;
+using PriraTor.Connectors.Sdk.Core;
 using Xero.Api.Model;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,13 @@
+// Stand-in for the Xero .NET SDK and the Xero API: bank transaction statuses (Xero's names AUTHORISED, DELETED).
+using System.Runtime.Serialization;
+
+namespace Xero.Api.Core.Model.Status
+{
+    public enum BankTransactionStatus
+    {
+        [EnumMember(Value = "AUTHORISED")]
+        Authorised,
+        [EnumMember(Value = "DELETED")]
+        Deleted,
+    }
+}
