@@ -282,7 +282,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                     if (result == ActionResult.Success)
                     {
                         var item = items.ElementAt(index.First());
-                        field_value = item.Id.ToString("D");
+                        field_value = field_name == PaymentFields.AccountCode ? item.Code : item.Id.ToString("D");
                     }
                     return result;
                 }

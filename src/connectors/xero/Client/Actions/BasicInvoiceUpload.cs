@@ -273,7 +273,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                     }
 
                     Account account = accounts.ElementAt(selected_indices.First());
-                    field_value = account.Id.ToString("D");
+                    field_value = field_name == PAYMENT_FIELD_PREFIX + PaymentFieldNames.AccountCode ? account.Code : account.Id.ToString("D");
                     return result;
                 }
                 case LINE_FIELD_PREFIX + LineFieldNames.ItemCode:

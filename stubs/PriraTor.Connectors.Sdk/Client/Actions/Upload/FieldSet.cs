@@ -100,13 +100,13 @@ namespace PriraTor.Connectors.Sdk.Client.Actions.Upload
         }
 
         /// <summary>
-        /// The defined fields, then the arbitrary ones mapped.
+        /// The mapped fields: the defined ones the user mapped or that have a default value, then the arbitrary ones.
         /// </summary>
         public IFieldsView<ITargetField> Fields
         {
             get
             {
-                return new FieldsView<ITargetField>(_fields, i => i.Name);
+                return new FieldsView<ITargetField>(_fields.Where(i => i.IsMapped || !string.IsNullOrEmpty(i.Value)), i => i.Name);
             }
         }
 
@@ -195,6 +195,7 @@ namespace PriraTor.Connectors.Sdk.Client.Actions.Upload
             }
 
             field.Value = value;
+            field.IsMapped = true;
         }
 
         private string DisplayPath()
@@ -217,6 +218,8 @@ namespace PriraTor.Connectors.Sdk.Client.Actions.Upload
         public string Value { get; set; }
 
         public bool IsBuiltin { get; }
+
+        public bool IsMapped { get; set; }
     }
 
     internal class FieldsView<T> : IFieldsView<T>
