@@ -28,8 +28,11 @@ namespace System.Linq.Dynamic
 
         private static string ResolveMemberPath(Type type, FindMembersDelegate find_members, string member_path)
         {
+            if (member_path.StartsWith("\"") || member_path.StartsWith("'"))
+                return member_path;
+
             var names = member_path.Split('.');
-            for (var i = 0; i < names.Length && !member_path.StartsWith("\"") && !member_path.StartsWith("'"); i++)
+            for (var i = 0; i < names.Length; i++)
             {
                 var members = find_members(type, MemberTypes.Property | MemberTypes.Field, BindingFlags.Instance | BindingFlags.Public, Type.FilterNameIgnoreCase, names[i]);
                 if (members.Length == 0)
