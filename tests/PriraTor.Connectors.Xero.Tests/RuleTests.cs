@@ -10,7 +10,9 @@ using PriraTor.Connectors.Sdk.Client.Actions;
 using PriraTor.Connectors.Xero.Client;
 using PriraTor.Connectors.Xero.Library;
 using PriraTor.Connectors.Xero.Library.Model;
+using PriraTor.Connectors.Xero.Library.OAuth;
 using Xero.Api.Core.Model;
+using Xero.Api.Infrastructure.OAuth;
 using Xunit;
 
 namespace PriraTor.Connectors.Xero.Tests
@@ -151,6 +153,31 @@ namespace PriraTor.Connectors.Xero.Tests
                 Assert.Equal(new[] { "kept" }, hidden_values);
                 Assert.False(returns_hidden_data);
             }
+        }
+
+        [Fact]
+        public void TokenStoreKeepsOneTokenPerUserUntilDropped()
+        {
+            var store = new MemoryTokenStore();
+            var anna_first = new Token { UserId = "anna", TokenKey = "a1" };
+            var anna = new Token { UserId = "anna", TokenKey = "a2" };
+            var ben = new Token { UserId = "ben", TokenKey = "b1" };
+
+            store.Add(anna_first);
+            store.Add(ben);
+            store.Add(anna);
+            store.Add(new Token { UserId = " " });
+
+            Assert.Same(anna, store.Find("anna"));
+            Assert.Same(ben, store.Find("ben"));
+            Assert.Null(store.Find(" "));
+            Assert.Null(store.Find(null));
+            Assert.Null(store.Find("carl"));
+
+            store.Delete(anna);
+
+            Assert.Null(store.Find("anna"));
+            Assert.Same(ben, store.Find("ben"));
         }
     }
 }
