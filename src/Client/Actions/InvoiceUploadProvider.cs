@@ -518,6 +518,11 @@ namespace PriraTor.Connectors.Xero.Client.Actions
             {
                 foreach (var builtin_tracking_field in line_field_set.FieldSets[LineFields.TrackingCategories].Fields)
                 {
+                    if (string.IsNullOrEmpty(builtin_tracking_field.Value))
+                    {
+                        continue;
+                    }
+
                     var item_tracking = new ItemTrackingCategory();
                     item_tracking.Name = builtin_tracking_field.Name;
                     item_tracking.Option = builtin_tracking_field.Value;

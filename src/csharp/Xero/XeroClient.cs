@@ -534,6 +534,11 @@ namespace PriraTor.Connectors.Xero.Library
                     list = list.AsQueryable().Where(XeroUtility.FindMembers, linq_where_clause).ToList();
                 }
 
+                if (max_results > 0)
+                {
+                    list = list.Take(max_results).ToList();
+                }
+
                 return list;
             }
             else

@@ -483,6 +483,11 @@ namespace PriraTor.Connectors.Xero.Client.Actions
             {
                 foreach (var current in field_set.FieldSets[LineFields.TrackingCategories].Fields)
                 {
+                    if (string.IsNullOrEmpty(current.Value))
+                    {
+                        continue;
+                    }
+
                     var tracking = new ItemTrackingCategory()
                     {
                         Name = current.Name,

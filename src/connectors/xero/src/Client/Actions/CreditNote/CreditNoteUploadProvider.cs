@@ -336,6 +336,11 @@ namespace PriraTor.Connectors.Xero.Client.Actions
             {
                 foreach (ITargetField field in field_set.FieldSets[LineFields.TrackingCategories].Fields)
                 {
+                    if (string.IsNullOrEmpty(field.Value))
+                    {
+                        continue;
+                    }
+
                     var tracking_category = new ItemTrackingCategory
                     {
                         Name = field.Name,
