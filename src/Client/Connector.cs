@@ -131,9 +131,9 @@ namespace PriraTor.Connectors.Xero.Client
         var certificate = new SigningCertificate(cert_file, passphrase);
 
         context.LogDebugMessage(LogLevel.Trace, "Opening XeroAPI private session: UserAgent=" + application_name + "; ConsumerKey=" + consumer.ConsumerKey);
-        var auth = PrivateApplication.Create(application_name, consumer, certificate);
+        var api = PrivateApplication.Create(application_name, consumer, certificate);
 
-        _currentSession = new XeroSession(application_name, consumer, certificate, auth);
+        _currentSession = new XeroSession(application_name, consumer, certificate, api);
         client = new XeroClient(context, _currentSession);
         return true;
       }

@@ -9,12 +9,12 @@ namespace PriraTor.Connectors.Xero.Library
 {
   internal class XeroSession : IDisposable
   {
-    public XeroSession(string user_agent, Consumer consumer, SigningCertificate certificate, PrivateApplication session)
+    public XeroSession(string user_agent, Consumer consumer, SigningCertificate certificate, PrivateApplication api)
     {
       this.UserAgent = user_agent;
       this.Consumer = consumer;
       this.Certificate = certificate;
-      this.Api = session;
+      this.Api = api;
       this.CacheManager = new CacheManager();
     }
 

@@ -162,13 +162,13 @@ namespace PriraTor.Connectors.Xero.Client.Actions
 					var contacts  = client.GetContacts("", 100, false).OrderBy(c => c.Name);
 					var c_options = contacts.Select(c => c.Name);
 
-					IEnumerable<int> result_cells;
+					IEnumerable<int> indexes;
 
-					ActionResult result = context.FormTools.ShowChooseFromListForm("Select Contact", "", c_options, null, false, out result_cells, null, context.OwnerWindow);
+					ActionResult result = context.FormTools.ShowChooseFromListForm("Select Contact", "", c_options, null, false, out indexes, null, context.OwnerWindow);
 
 					if (result == ActionResult.Success)
 					{
-						Contact contact = contacts.ElementAt(result_cells.First());
+						Contact contact = contacts.ElementAt(indexes.First());
 
 						field_value = contact.Id.ToString("B");
 					}
@@ -184,11 +184,11 @@ namespace PriraTor.Connectors.Xero.Client.Actions
 					var accounts   = client.GetAccounts("", 100, false).OrderBy(i => i.Code);
 					var a_options  = accounts.Select(i => i.Code + " - " + i.Name);
 
-					result = context.FormTools.ShowChooseFromListForm("Select Account", "", a_options, null, false, out result_cells, null, context.OwnerWindow);
+					result = context.FormTools.ShowChooseFromListForm("Select Account", "", a_options, null, false, out indexes, null, context.OwnerWindow);
 
 					if (result == ActionResult.Success)
 					{
-						Account account = accounts.ElementAt(result_cells.First());
+						Account account = accounts.ElementAt(indexes.First());
 
 						field_value = account.Code ?? account.Id.ToString("D");
 					}
@@ -196,14 +196,14 @@ namespace PriraTor.Connectors.Xero.Client.Actions
 					return result;
 
 				case LINE_ACCOUNT_CODE_FIELD_NAME:
-					var la = client.GetAccounts("", 100, false).OrderBy(i => i.Code);
-					var lo = la.Select(i => i.Code + " - " + i.Name);
+					var line_accounts = client.GetAccounts("", 100, false).OrderBy(i => i.Code);
+					var la_options = line_accounts.Select(i => i.Code + " - " + i.Name);
 
-					result = context.FormTools.ShowChooseFromListForm("Select Account", "", lo, null, false, out result_cells, null, context.OwnerWindow);
+					result = context.FormTools.ShowChooseFromListForm("Select Account", "", la_options, null, false, out indexes, null, context.OwnerWindow);
 
 					if (result == ActionResult.Success)
 					{
-						Account account = la.ElementAt(result_cells.First());
+						Account account = line_accounts.ElementAt(indexes.First());
 
 						field_value = account.Code;
 					}
@@ -211,14 +211,14 @@ namespace PriraTor.Connectors.Xero.Client.Actions
 					return result;
 
 				case LINE_ITEM_CODE_FIELD_NAME:
-					var li = client.GetItems("", 100, false).OrderBy(i => i.Description);
-					var io = li.Select(i => i.Description);
+					var items = client.GetItems("", 100, false).OrderBy(i => i.Description);
+					var i_options = items.Select(i => i.Description);
 
-					result = context.FormTools.ShowChooseFromListForm("Select Item", "", io, null, false, out result_cells, null, context.OwnerWindow);
+					result = context.FormTools.ShowChooseFromListForm("Select Item", "", i_options, null, false, out indexes, null, context.OwnerWindow);
 
 					if (result == ActionResult.Success)
 					{
-						Item item = li.ElementAt(result_cells.First());
+						Item item = items.ElementAt(indexes.First());
 
 						field_value = item.Code;
 					}
@@ -226,14 +226,14 @@ namespace PriraTor.Connectors.Xero.Client.Actions
 					return result;
 
 				case LINE_TAX_RATE_FIELD_NAME:
-					var ti = client.GetTaxRates("", 100, false).OrderBy(i => i.Name);
-					var to = ti.Select(i => i.Name);
+					var tax_rates = client.GetTaxRates("", 100, false).OrderBy(i => i.Name);
+					var t_options = tax_rates.Select(i => i.Name);
 
-					result = context.FormTools.ShowChooseFromListForm("Select Tax Rate", "", to, null, false, out result_cells, null, context.OwnerWindow);
+					result = context.FormTools.ShowChooseFromListForm("Select Tax Rate", "", t_options, null, false, out indexes, null, context.OwnerWindow);
 
 					if (result == ActionResult.Success)
 					{
-						TaxRate taxRate = ti.ElementAt(result_cells.First());
+						TaxRate taxRate = tax_rates.ElementAt(indexes.First());
 
 						field_value = taxRate.TaxType;
 					}
@@ -295,7 +295,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
 							break;
 
 						case BANK_ACCOUNT_FIELD_NAME:
-							trans.BankAccount = AccountLinkFromFieldField(field.Value);
+							trans.BankAccount = AccountLinkFromFieldValue(field.Value);
 							break;
 
 						case IS_RECONCILED_FIELD_NAME:
@@ -380,7 +380,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
 			}
 		}
 
-		private Account AccountLinkFromFieldField(string field_value)
+		private Account AccountLinkFromFieldValue(string field_value)
 		{
 			Account account_value = new Account();
 

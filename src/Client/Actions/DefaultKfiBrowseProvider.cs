@@ -71,16 +71,16 @@ namespace PriraTor.Connectors.Xero.Client.Actions
 
         public bool SettingDefinitions(IContext context, ISettings setting_definitions)
         {
-            var result_type_destinations = System.Enum.GetValues(typeof(PrimaryQueryResultTypes)).Cast<PrimaryQueryResultTypes>().Select(i => EnumUtil.GetDescription(i));
-            var fallback_action_destinations = System.Enum.GetValues(typeof(PrimaryQueryFallbackActions)).Cast<PrimaryQueryFallbackActions>().Select(i => EnumUtil.GetDescription(i));
+            var result_types = System.Enum.GetValues(typeof(PrimaryQueryResultTypes)).Cast<PrimaryQueryResultTypes>().Select(i => EnumUtil.GetDescription(i));
+            var fallback_actions = System.Enum.GetValues(typeof(PrimaryQueryFallbackActions)).Cast<PrimaryQueryFallbackActions>().Select(i => EnumUtil.GetDescription(i));
             var existing_value_actions = System.Enum.GetValues(typeof(ExistingValueActions)).Cast<ExistingValueActions>().Select(i => EnumUtil.GetDescription(i));
                         
             setting_definitions.AddListSetting(BROWSE_MODE, "Browse Mode", "Select the browse mode to use when F3 is pressed on this field",
                 ConnectorEditModes.Local, SELECT_ACCOUNT, BROWSE_MODES);
             
             setting_definitions.AddTextSetting(PRIMARY_QUERY, "Primary Query", "Specify a LINQ Where clause to be used to find one or more objects of the specified lookup type. The following query can be used to lookup a supplier by ABN where Field1 contains the ABN number: \"TaxNumber != NULL and TaxNumber.Replace(\" \",\"\") = \"<<F1>>\"\".");
-            setting_definitions.AddListSetting(PRIMARY_QUERY_RESULT_TYPE, "Query Result Type", "Select return type for search results", ConnectorEditModes.Local, EnumUtil.GetDescription(PrimaryQueryResultTypes.FirstItem), result_type_destinations);
-            setting_definitions.AddListSetting(PRIMARY_QUERY_FALLBACK_ACTION, "Query Fallback Action", "Select fallback action to use when primary query has no results", ConnectorEditModes.Local, EnumUtil.GetDescription(PrimaryQueryFallbackActions.Ignore), fallback_action_destinations);
+            setting_definitions.AddListSetting(PRIMARY_QUERY_RESULT_TYPE, "Query Result Type", "Select return type for search results", ConnectorEditModes.Local, EnumUtil.GetDescription(PrimaryQueryResultTypes.FirstItem), result_types);
+            setting_definitions.AddListSetting(PRIMARY_QUERY_FALLBACK_ACTION, "Query Fallback Action", "Select fallback action to use when primary query has no results", ConnectorEditModes.Local, EnumUtil.GetDescription(PrimaryQueryFallbackActions.Ignore), fallback_actions);
             setting_definitions.AddListSetting(EXISTING_VALUE_ACTION, "Existing Value Action", "Select action to use when field already has a value", ConnectorEditModes.Local, EnumUtil.GetDescription(ExistingValueActions.KeepExisting), existing_value_actions);
 
             setting_definitions.AddCheckBoxSetting(DISPLAY_AS_LIST, "Display As List", "Display search results in a drop down list, or leave unchecked to display in search form (default)", "true", "false", false);

@@ -129,33 +129,33 @@ namespace PriraTor.Connectors.Xero.Client.Actions
             upload_field_set.AddField(HeaderFields.AttachDocumentToInvoice, "", optional: false, available_field_types: GUID_FIELD_TYPES, field_type: GUID_FIELD_TYPE, min_size: 0, max_size: 38, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
 
             // Line field set
-            var field_set_1 = upload_field_set.AddFieldSet(HeaderFields.LineItems, available_field_types: FIELD_TYPES, considered_collection: true, value_required: ValueRequiredTypes.Always);
-            var field_set_1_1 = field_set_1.Templates.AddFieldSet(Templates.LineItem, available_field_types: FIELD_TYPES, considered_collection: true, value_required: ValueRequiredTypes.FieldValid);
-            field_set_1_1.AddField(LineFields.AccountCode, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
-            field_set_1_1.AddField(LineFields.Description, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
-            field_set_1_1.AddField(LineFields.Total, "", optional: false, available_field_types: CURRENCY_FIELD_TYPES, field_type: CURRENCY_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
-            field_set_1_1.AddField(LineFields.TaxAmount, "", optional: false, available_field_types: CURRENCY_FIELD_TYPES, field_type: CURRENCY_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
-            field_set_1_1.AddField(LineFields.TaxRate, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
-            field_set_1_1.AddField(LineFields.ItemCode, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
-            field_set_1_1.AddField(LineFields.Quantity, "", optional: false, available_field_types: DECIMAL_FIELD_TYPES, field_type: DECIMAL_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
-            field_set_1_1.AddField(LineFields.UnitAmount, "", optional: false, available_field_types: CURRENCY_FIELD_TYPES, field_type: CURRENCY_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
-            field_set_1_1.AddFieldSet(LineFields.TrackingCategories, available_field_types: FIELD_TYPES, considered_collection: true, value_required: ValueRequiredTypes.FieldValid);
+            var line_item_set = upload_field_set.AddFieldSet(HeaderFields.LineItems, available_field_types: FIELD_TYPES, considered_collection: true, value_required: ValueRequiredTypes.Always);
+            var line_item = line_item_set.Templates.AddFieldSet(Templates.LineItem, available_field_types: FIELD_TYPES, considered_collection: true, value_required: ValueRequiredTypes.FieldValid);
+            line_item.AddField(LineFields.AccountCode, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
+            line_item.AddField(LineFields.Description, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
+            line_item.AddField(LineFields.Total, "", optional: false, available_field_types: CURRENCY_FIELD_TYPES, field_type: CURRENCY_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
+            line_item.AddField(LineFields.TaxAmount, "", optional: false, available_field_types: CURRENCY_FIELD_TYPES, field_type: CURRENCY_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
+            line_item.AddField(LineFields.TaxRate, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
+            line_item.AddField(LineFields.ItemCode, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
+            line_item.AddField(LineFields.Quantity, "", optional: false, available_field_types: DECIMAL_FIELD_TYPES, field_type: DECIMAL_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
+            line_item.AddField(LineFields.UnitAmount, "", optional: false, available_field_types: CURRENCY_FIELD_TYPES, field_type: CURRENCY_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
+            line_item.AddFieldSet(LineFields.TrackingCategories, available_field_types: FIELD_TYPES, considered_collection: true, value_required: ValueRequiredTypes.FieldValid);
             // Create a fake instance of the base field set, imagine that it doesn't have any values, yet
-            field_set_1.AddFieldSet($"{Templates.LineItem} 1", field_set_1_1, value_required: ValueRequiredTypes.FieldValid);
+            line_item_set.AddFieldSet($"{Templates.LineItem} 1", line_item, value_required: ValueRequiredTypes.FieldValid);
 
             // Payment fields
-            var field_set_2 = upload_field_set.AddFieldSet(HeaderFields.Payments, FIELD_TYPES, true, ValueRequiredTypes.FieldValid);
-            var field_set_2_1 = field_set_2.Templates.AddFieldSet(Templates.Payment, FIELD_TYPES, true, ValueRequiredTypes.FieldValid);
-            field_set_2_1.AddField(PaymentFields.AccountCode, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
-            field_set_2_1.AddField(PaymentFields.AccountId, "", optional: false, available_field_types: GUID_FIELD_TYPES, field_type: GUID_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
-            field_set_2_1.AddField(PaymentFields.Amount, "", optional: false, available_field_types: CURRENCY_FIELD_TYPES, field_type: CURRENCY_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
-            field_set_2_1.AddField(PaymentFields.CurrencyRate, "", optional: false, available_field_types: DECIMAL_FIELD_TYPES, field_type: DECIMAL_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
-            field_set_2_1.AddField(PaymentFields.Date, "", optional: false, available_field_types: DATE_FIELD_TYPES, field_type: DATE_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
-            field_set_2_1.AddField(PaymentFields.IsReconciled, "", optional: false, available_field_types: BOOLEAN_FIELD_TYPES, field_type: BOOLEAN_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
-            field_set_2_1.AddField(PaymentFields.Reference, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
-            field_set_2_1.AddField(PaymentFields.Status, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
+            var payment_set = upload_field_set.AddFieldSet(HeaderFields.Payments, FIELD_TYPES, true, ValueRequiredTypes.FieldValid);
+            var payment = payment_set.Templates.AddFieldSet(Templates.Payment, FIELD_TYPES, true, ValueRequiredTypes.FieldValid);
+            payment.AddField(PaymentFields.AccountCode, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
+            payment.AddField(PaymentFields.AccountId, "", optional: false, available_field_types: GUID_FIELD_TYPES, field_type: GUID_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
+            payment.AddField(PaymentFields.Amount, "", optional: false, available_field_types: CURRENCY_FIELD_TYPES, field_type: CURRENCY_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
+            payment.AddField(PaymentFields.CurrencyRate, "", optional: false, available_field_types: DECIMAL_FIELD_TYPES, field_type: DECIMAL_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
+            payment.AddField(PaymentFields.Date, "", optional: false, available_field_types: DATE_FIELD_TYPES, field_type: DATE_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
+            payment.AddField(PaymentFields.IsReconciled, "", optional: false, available_field_types: BOOLEAN_FIELD_TYPES, field_type: BOOLEAN_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: true);
+            payment.AddField(PaymentFields.Reference, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
+            payment.AddField(PaymentFields.Status, "", optional: false, available_field_types: STRING_FIELD_TYPES, field_type: STRING_FIELD_TYPE, value_required: ValueRequiredTypes.FieldValid, use_with_search: false);
             // Create a fake instance of the base field set, imagine that it doesn't have any values, yet
-            field_set_2.AddFieldSet($"{Templates.Payment} 1", field_set_2_1, value_required: ValueRequiredTypes.FieldValid);
+            payment_set.AddFieldSet($"{Templates.Payment} 1", payment, value_required: ValueRequiredTypes.FieldValid);
 
             return ActionResult.Success;
         }
@@ -565,8 +565,8 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                     }
 
                     context.LogDebugMessage(LogLevel.Information, $"Processing '{builtin_payment_field_set.Name}'");
-                    var line_item = ParsePaymentItemFields(context, builtin_payment_field_set);
-                    payments.Add(line_item);
+                    var payment = ParsePaymentItemFields(context, builtin_payment_field_set);
+                    payments.Add(payment);
                 }
             }
 
