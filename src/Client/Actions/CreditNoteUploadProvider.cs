@@ -56,7 +56,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
             upload_field_set.AddField(HeaderFields.CurrencyRate, "", false, DECIMAL_FIELD_TYPES, DECIMAL_FIELD_TYPE, 0, 0, ValueRequiredTypes.Never, false);
             upload_field_set.AddField(HeaderFields.Number, "", false, STRING_FIELD_TYPES, STRING_FIELD_TYPE, 0, 0, ValueRequiredTypes.Never, false);
             upload_field_set.AddField(HeaderFields.Reference, "", false, STRING_FIELD_TYPES, STRING_FIELD_TYPE, 0, 0, ValueRequiredTypes.Never, false);
-            upload_field_set.AddField(DATE_FIELD_TYPE, "", false, DATE_FIELD_TYPES, DATE_FIELD_TYPE, 0, 0, ValueRequiredTypes.Never, false);
+            upload_field_set.AddField(HeaderFields.Date, "", false, DATE_FIELD_TYPES, DATE_FIELD_TYPE, 0, 0, ValueRequiredTypes.Never, false);
             upload_field_set.AddField(HeaderFields.IsTaxInclusive, "", false, BOOLEAN_FIELD_TYPES, BOOLEAN_FIELD_TYPE, 0, 0, ValueRequiredTypes.Never, false);
             upload_field_set.AddField(HeaderFields.AttachDocument, "Yes", true, BOOLEAN_FIELD_TYPES, BOOLEAN_FIELD_TYPE, 0, 0, ValueRequiredTypes.Never, false);
 
@@ -122,7 +122,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                             var contact = contact_items.ElementAt(contact_selected.First());
                             field_value = contact.Id.ToString("B");
                         }
-                        return (contact_result);
+                        return contact_result;
 
                     case HeaderFields.CurrencyCode:
                         var currency_items = api.GetCurrencies().OrderBy(c => c.Code);
@@ -132,7 +132,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
             }
 
             // Line fields
-            else if (((IReadOnlyFieldDefinitionObject)current_field_set.Definition).TemplateName == Templates.LineItem)
+            else if (current_field_set.Definition.TemplateName == Templates.LineItem)
             {
                 switch (field_name)
                 {
@@ -147,7 +147,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                             var account = account_items.ElementAt(account_selected.First());
                             field_value = account.Code;
                         }
-                        return (account_result);
+                        return account_result;
 
                     case LineFields.ItemCode:
                         var item_items = api.GetItems().OrderBy(i => i.Description);
@@ -160,7 +160,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                             var item = item_items.ElementAt(item_selected.First());
                             field_value = item.Code;
                         }
-                        return (item_result);
+                        return item_result;
 
                     case LineFields.TaxRate:
                         var taxrate_items = api.GetTaxRates().OrderBy(i => i.Name);
@@ -173,7 +173,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                             var taxrate = taxrate_items.ElementAt(taxrate_selected.First());
                             field_value = taxrate.TaxType;
                         }
-                        return (taxrate_result);
+                        return taxrate_result;
 
                 }
             }
@@ -254,7 +254,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                         case HeaderFields.Reference:
                             new_creditnote.Reference = field.Value;
                             break;
-                        case DATE_FIELD_TYPE:
+                        case HeaderFields.Date:
                             new_creditnote.Date = StringConverter.ConvertToDate(field.Value);
                             break;
                         case HeaderFields.IsTaxInclusive:
@@ -269,9 +269,8 @@ namespace PriraTor.Connectors.Xero.Client.Actions
 
             context.LogDebugMessage(LogLevel.Trace, "Parsing invoice lines");
 
-            var field_sets1 = field_set.BuiltinFieldSets[HeaderFields.LineItems].FieldSets;
-            var list1 = field_sets1.OrderBy(i => i.Name, new NaturalComparer());
-            foreach (IFieldSet line_field_set in list1)
+            var line_field_sets = field_set.BuiltinFieldSets[HeaderFields.LineItems].FieldSets.OrderBy(i => i.Name, new NaturalComparer());
+            foreach (IFieldSet line_field_set in line_field_sets)
             {
                 if (line_field_set.IsIgnored)
                 {
@@ -279,7 +278,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                     continue;
                 }
 
-                if (((IReadOnlyFieldDefinitionObject)line_field_set.Definition).TemplateName != Templates.LineItem)
+                if (line_field_set.Definition.TemplateName != Templates.LineItem)
                 {
                     context.LogDebugMessage(LogLevel.Debug, $"Skipping '{line_field_set.Name}', field set should be derived from template '{Templates.LineItem}'");
                     continue;

@@ -107,7 +107,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                 if ((e.CurrentSetting.Id == DISPLAY_VALUE_FORMAT) || (e.CurrentSetting.Id == HIDDEN_VALUE_FORMAT))             
                 {
                     var mode = e.ActionSettings[BROWSE_MODE].Value;
-                    var query_object_type = (System.Type)null;
+                    System.Type query_object_type = null;
                     switch (mode)
                     {
                         case SELECT_ACCOUNT:
@@ -186,9 +186,6 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                     return ActionResult.ConnectorError;
                 }
            
-                var browse_mode = kfi_field_settings[BROWSE_MODE].Value;
-                var use_cache = kfi_field_settings[USE_CACHING].Checked;
-
                 var lookup_parameters = ParseLookupParameters(context, kfi_field_settings, client);
                 return PerformFieldBrowseOrLookup(context, client, lookup_parameters, display_values, hidden_values);
             }
@@ -208,9 +205,6 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                 {
                     return ActionResult.ConnectorError;
                 }
-
-                var browse_mode = kfi_field_settings[BROWSE_MODE].Value;
-                var use_cache = kfi_field_settings[USE_CACHING].Checked;
 
                 var lookup_parameters = ParseLookupParameters(context, kfi_field_settings, client);
                 return PerformFieldBrowseOrLookup(context, client, lookup_parameters, display_values, hidden_values);
@@ -376,7 +370,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                 return ActionResult.OK;
             }
 
-            var primary_query_items = (List<object>)null;
+            List<object> primary_query_items = null;
             if (!string.IsNullOrEmpty(lookup_parameters.PrimaryQuery))
             {
                 if (!has_existing_value || (lookup_parameters.ExistingValueAction != ExistingValueActions.ShowAvailableItems))

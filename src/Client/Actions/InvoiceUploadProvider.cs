@@ -309,8 +309,7 @@ namespace PriraTor.Connectors.Xero.Client.Actions
                 }
 
                 // upload the document contents as an attachment to an existing invoice (which will already exist in Xero)
-                var connect_results = upload_field_set.BuiltinFields[HeaderFields.AttachDocumentToInvoice];
-                var invoice_id = connect_results.Value;
+                var invoice_id = upload_field_set.BuiltinFields[HeaderFields.AttachDocumentToInvoice].Value;
                 if (!string.IsNullOrEmpty(invoice_id))
                 {
                     context.LogDebugMessage(LogLevel.Information, $"Uploading attachment to invoice: {invoice_id}");
