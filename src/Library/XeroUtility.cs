@@ -27,10 +27,10 @@ namespace PriraTor.Connectors.Xero.Library
 
       foreach (MemberInfo member in all_members)
       {
-        var members_with_data_member_attr = member.GetCustomAttributes(typeof(DataMemberAttribute), false) as DataMemberAttribute[];
+        var data_member_attributes = member.GetCustomAttributes(typeof(DataMemberAttribute), false) as DataMemberAttribute[];
         var matches_data_member = false;
 
-        foreach (var data_member in members_with_data_member_attr)
+        foreach (var data_member in data_member_attributes)
         {
           if (string.Equals(data_member.Name, (string)filter_criteria, StringComparison.CurrentCultureIgnoreCase))
           {
